@@ -36,6 +36,15 @@ namespace ServerApplicationLab4.Tests {
                 stream.Write(Encoding.ASCII.GetBytes("/tmp/input.txt"));
                 client.Client.Shutdown(SocketShutdown.Send);
                 Assert.Equal(0, await stream.ReadAsync(new byte[16]));
+
+                // A client that resets its connection must not stop the server.
+                using TcpClient reset = new TcpClient("127.0.0.1", 5000);
+                reset.Client.Close(0);
+                await Task.Delay(500);
+                using TcpClient next = new TcpClient("127.0.0.1", 5000);
+                stream = next.GetStream();
+                next.Client.Shutdown(SocketShutdown.Send);
+                Assert.Equal(0, await stream.ReadAsync(new byte[16]));
             }
             finally
             {

@@ -34,6 +34,8 @@ namespace ServerApplicationLab4 {
                         TcpClient client = tcpListener.AcceptTcpClient();
                         NetworkStream stream = client.GetStream();
                         int numberOfBytesReceivedFromServer;
+                        try
+                        {
                         while ((numberOfBytesReceivedFromServer = stream.Read(bytes, 0,
                             bytes.Length)) != 0)
                         {
@@ -41,6 +43,11 @@ namespace ServerApplicationLab4 {
                                     System.Text.Encoding.ASCII.GetString(bytes, 0,
                                     numberOfBytesReceivedFromServer);
                             stringBuilder.Append(data);
+                        }
+                        } catch (System.IO.IOException e) {
+
+                            Console.WriteLine(e.StackTrace);
+
                         }
 
                         string inputPath = stringBuilder.ToString();
