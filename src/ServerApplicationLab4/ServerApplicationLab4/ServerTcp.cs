@@ -33,15 +33,15 @@ namespace ServerApplicationLab4 {
                         StringBuilder stringBuilder = new StringBuilder();
                         TcpClient client = tcpListener.AcceptTcpClient();
                         NetworkStream stream = client.GetStream();
-                        int numberOfBytesReceivedFromServer;
+                        int numberOfBytesReceivedFromClient;
                         try
                         {
-                        while ((numberOfBytesReceivedFromServer = stream.Read(bytes, 0,
+                        while ((numberOfBytesReceivedFromClient = stream.Read(bytes, 0,
                             bytes.Length)) != 0)
                         {
                             string data =
                                     System.Text.Encoding.ASCII.GetString(bytes, 0,
-                                    numberOfBytesReceivedFromServer);
+                                    numberOfBytesReceivedFromClient);
                             stringBuilder.Append(data);
                         }
                         } catch (System.IO.IOException e) {
