@@ -87,12 +87,12 @@ namespace ServerApplicationLab4 {
             }
             foreach (string val in parts)
             {
-                int tmp;
-                if (!int.TryParse(val, out tmp))
+                int octet;
+                if (!int.TryParse(val, out octet))
                 {
                     return isInvalid;
                 }
-                if(tmp > 255 || tmp < 0)
+                if(octet > 255 || octet < 0)
                 {
                      return isInvalid;
                 }
