@@ -19,7 +19,6 @@ namespace ServerApplicationLab4 {
                     Console.WriteLine("Please enter the server interface IP Address : ");
                     IpAddress = Console.ReadLine();
                 } while (checkIfIpValidFormat (IpAddress));
-                {
 
                 tcpListener = new TcpListener(System.Net.IPAddress.Parse(IpAddress), port);
                 tcpListener.Start();
@@ -54,8 +53,6 @@ namespace ServerApplicationLab4 {
                         client.Close();
 
                     }
-
-                }
 
 
 
